@@ -145,5 +145,10 @@ namespace SCRecorder
         {
             ScreenCapture.IScreenCapture.StopRecord();
         }
+
+        void OnClosed(object sender, EventArgs e)
+        {
+            Stop();
+        }
     }
 }
