@@ -204,9 +204,9 @@ namespace SCRecorder
             var comboBox = (ComboBox)sender;
             MainWindow.Config.encodeType = comboBox.SelectedIndex;
 
-            // Any encoder other than index 0 re-clamps the current frame rate to 30 at once,
-            // without waiting for the next edit of the frame-rate box.
-            if (comboBox.SelectedIndex != 0)
+            // Any encoder other than indices 0 and 2 re-clamps the current frame rate to 30 at
+            // once, as OnFrameRateChanged does, without waiting for the next edit of the box.
+            if (comboBox.SelectedIndex != 0 && comboBox.SelectedIndex != 2)
             {
                 if (int.TryParse(frameRate.Text, out int value))
                 {
