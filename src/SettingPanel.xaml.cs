@@ -185,7 +185,7 @@ namespace SCRecorder
             // The stored address is cleared before every SetUrl, so each keystroke replaces the
             // previous value rather than adding to it.
             MainWindow.ClearUrl();
-            byte[] inputData = System.Text.Encoding.UTF8.GetBytes(value);
+            byte[] inputData = Encoding.UTF8.GetBytes(value);
             // The address is cut to at most 256 UTF-8 bytes. A 300-byte entry sends only its first
             // 256 bytes, which can split a multi-byte character. An empty box sends a zero-length
             // array after ClearUrl.

@@ -22,13 +22,13 @@ namespace SCRecorder
             InitializeComponent();
             // Client.Update is pumped once per WPF render frame, so network work only progresses
             // while the dispatcher renders.
-            System.Windows.Media.CompositionTarget.Rendering += OnRenderer;
+            CompositionTarget.Rendering += OnRenderer;
             loadConfig();
             IScreenCapture.Initialize(ScreenRecorderLog);
             // Callbacks are registered before connecting, because Start runs as soon as the
             // connection succeeds.
-            ScreenCapture.IScreenCapture.SetPrepareCallback(OnPrepare);
-            ScreenCapture.IScreenCapture.SetEncodeCallback(OnEncodeCallback);
+            IScreenCapture.SetPrepareCallback(OnPrepare);
+            IScreenCapture.SetEncodeCallback(OnEncodeCallback);
 
             client = new TCPClient(false);
             client.onConnectSuccessedEvent += OnConnectSuccessed;
@@ -61,7 +61,7 @@ namespace SCRecorder
             Config.maxBFrames = 0;
         }
 
-        void OnEncodeCallback(ScreenCapture.IScreenCapture.MediaType type, byte[] buffer)
+        void OnEncodeCallback(IScreenCapture.MediaType type, byte[] buffer)
         {
             // Sends are marshalled onto the UI thread, where client.Update also runs from the
             // Rendering event. Invoke blocks the encoder callback until the packet is queued.
@@ -95,7 +95,7 @@ namespace SCRecorder
         /// </summary>
         void OnPrepare()
         {
-            ScreenCapture.IScreenCapture.StartRecord();
+            IScreenCapture.StartRecord();
         }
 
         void OnConnectSuccessed()
@@ -105,7 +105,7 @@ namespace SCRecorder
 
         void Start()
         {
-            ScreenCapture.IScreenCapture.RecordInfo info = new ScreenCapture.IScreenCapture.RecordInfo()
+            IScreenCapture.RecordInfo info = new IScreenCapture.RecordInfo()
             {
                 monitorIndex = Config.monitorIndex,
                 framerate = Config.frameRate,
@@ -119,7 +119,7 @@ namespace SCRecorder
                 monitorCaptureType = Config.monitorCaptureType,
             };
 
-            ScreenCapture.IScreenCapture.SetEncoderInfo(new ScreenCapture.IScreenCapture.RecordInfoEx
+            IScreenCapture.SetEncoderInfo(new IScreenCapture.RecordInfoEx
             {
                 acodecGlobalHeader = Config.acodecGlobalHeader,
                 vcodecGlobalHeader = Config.vcodecGlobalHeader,
@@ -132,18 +132,18 @@ namespace SCRecorder
 
             // Microphones are cleared before adding, so repeated starts do not accumulate entries.
             // Index -1 is passed through as configured.
-            ScreenCapture.IScreenCapture.ClearMicrophone();
-            ScreenCapture.IScreenCapture.AddMicrophone(Config.microphoneIndex);
+            IScreenCapture.ClearMicrophone();
+            IScreenCapture.AddMicrophone(Config.microphoneIndex);
 
-            ScreenCapture.IScreenCapture.DisableSystemAudio(Config.disableSystemAudio);
-            ScreenCapture.IScreenCapture.EnableCursor(Config.enableCursor);
+            IScreenCapture.DisableSystemAudio(Config.disableSystemAudio);
+            IScreenCapture.EnableCursor(Config.enableCursor);
 
-            ScreenCapture.IScreenCapture.PrepareRecord(info);
+            IScreenCapture.PrepareRecord(info);
         }
 
         void Stop()
         {
-            ScreenCapture.IScreenCapture.StopRecord();
+            IScreenCapture.StopRecord();
         }
 
         void OnClosed(object sender, EventArgs e)
