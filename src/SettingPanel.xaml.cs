@@ -31,7 +31,7 @@ namespace SCRecorder
             bitRate.Text = MainWindow.Config.bitRate.ToString();
             gopSize.Text = MainWindow.Config.gopSize.ToString();
             // Config stores the cursor flag as an int, where any nonzero value counts as checked.
-            recordCursor.IsChecked = (MainWindow.Config.enableCursor == 0 ? false : true);
+            recordCursor.IsChecked = MainWindow.Config.enableCursor != 0;
             url.Text = MainWindow.GetUrl();
             frameRate.TextChanged += OnFrameRateChanged;
             bitRate.TextChanged += OnBitRateChanged;
@@ -261,8 +261,7 @@ namespace SCRecorder
             // Rejects typed input that has any non-digit character. Text that arrives by other
             // means, such as paste, reaches the TextChanged handlers unchecked and is dropped
             // there when TryParse fails.
-            Regex mRegex = new Regex(@"[^0-9]+");
-            e.Handled = mRegex.IsMatch(e.Text);
+            e.Handled = Regex.IsMatch(e.Text, @"[^0-9]+");
         }
     }
 }
